@@ -34,6 +34,14 @@ namespace WFTest.Tests
         }
 
         [Fact]
+        public void LoginThenLogoutGiveTheServiceReplies()
+        {
+            FilterService.Program.Start();
+            Assert.StartsWith(domain + "\\" + user + " logged in at " + ips + " with groups ", ProcessArgs("login", "D"));
+            Assert.StartsWith(domain + "\\" + user + " logged out", ProcessArgs("logout", "D"));
+        }
+
+        [Fact]
         public void GetIpsLeavesOutLoopbackAndLinkLocal()
         {
             Assert.DoesNotContain(Service.GetIps(), ip => ip.StartsWith("127.") || ip.StartsWith("169.254."));

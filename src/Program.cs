@@ -117,7 +117,7 @@ namespace WFTest
             }
             catch (Exception ex)
             {
-                result = new JavaScriptSerializer().Serialize(ex);
+                result = new JavaScriptSerializer().Serialize(new { ex.Message, ex.StackTrace });
 
             }
             return result;

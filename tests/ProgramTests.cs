@@ -42,6 +42,12 @@ namespace WFTest.Tests
         }
 
         [Fact]
+        public void AnErrorIsGivenAsJson()
+        {
+            Assert.StartsWith("{\"Message\":\"Index was outside", ProcessArgs("login", ""));
+        }
+
+        [Fact]
         public void GetIpsLeavesOutLoopbackAndLinkLocal()
         {
             Assert.DoesNotContain(Service.GetIps(), ip => ip.StartsWith("127.") || ip.StartsWith("169.254."));

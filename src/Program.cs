@@ -165,8 +165,8 @@ namespace WFTest
             byte[] message =
            System.Text.Encoding.Unicode.GetBytes(String.Format("{0}|{1}", string.Join("|",text), "HASH_SALT_PLACEHOLDER"));
 
-            SHA256Managed hashString = new SHA256Managed();
-            byte[] hashValue = hashString.ComputeHash(message);
+            SHA256Managed sha256 = new SHA256Managed();
+            byte[] hashValue = sha256.ComputeHash(message);
             string hex = "";
             foreach (byte x in hashValue)
             {

@@ -96,19 +96,18 @@ namespace WFTest
                         if (args[1] == "login" || args[1]== "logindebug")
                         {
                             string url = string.Format("{0}/ADLogIn?domain={1}&username={2}&ip={3}&group={4}&h={5}", server, domain, user, ips, groups, Service.GetHashSha256( new string[] { domain, user, ips, groupsNoEncode }));
-                            string aresult = url;
+                            result = url;
                      if (args[1] == "login") { 
-                            aresult = client.DownloadString(url);     
+                            result = client.DownloadString(url);     
                       }
-                         result= aresult;   
                     }
                     if ( (args[1] == "logout"  || args[1]== "logoutdebug"))
                     {
-                        string aresult = string.Format("{0}/ADLogOut?domain={1}&username={2}&ip={3}&h={4}", server, domain, user, ips, Service.GetHashSha256(new string[] { domain, user, ips }));
+                        string url = string.Format("{0}/ADLogOut?domain={1}&username={2}&ip={3}&h={4}", server, domain, user, ips, Service.GetHashSha256(new string[] { domain, user, ips }));
+                        result = url;
                      if (args[1] == "logout") { 
-                            aresult = client.DownloadString(string.Format("{0}/ADLogOut?domain={1}&username={2}&ip={3}&h={4}", server,domain,user,ips,Service.GetHashSha256( new string[] {domain,user,ips})));
+                            result = client.DownloadString(url);
                      } 
-                      result = aresult;
                     }
 
 

@@ -4,7 +4,6 @@ using System.DirectoryServices.AccountManagement;
 using System.Net.NetworkInformation;
 using System.Net;
 using System.Text;
-using System.Security.Principal;
 using System.Security.Cryptography;
 using System.Web.Script.Serialization;
 using System.Linq;
@@ -27,7 +26,6 @@ namespace WFTest
                 {
                     if ((args[1] != "logindebug") && (args[1] != "logoutdebug"))
                     {
-                        result = string.Empty;
                         return;
                     }
                 }
@@ -83,7 +81,7 @@ namespace WFTest
                     }
                 }
 
-        string groups = string.Join("|", (from g in UserPrincipal.Current.GetGroups() select System.Web.HttpUtility.UrlEncode(g.SamAccountName.Replace("#",""))).ToArray());
+        string groups = string.Join("|", (from g in UserPrincipal.Current.GetGroups() select HttpUtility.UrlEncode(g.SamAccountName.Replace("#",""))).ToArray());
 
 
                 string groupsNoEncode = string.Join("|", (from g in UserPrincipal.Current.GetGroups() select g.SamAccountName.Replace("#", "")).ToArray());
@@ -162,7 +160,7 @@ namespace WFTest
         public static string GetHashSha256(string[] text)
         {
             byte[] message =
-           System.Text.Encoding.Unicode.GetBytes(String.Format("{0}|{1}", string.Join("|",text), "HASH_SALT_PLACEHOLDER"));
+           Encoding.Unicode.GetBytes(String.Format("{0}|{1}", string.Join("|",text), "HASH_SALT_PLACEHOLDER"));
 
             SHA256Managed sha256 = new SHA256Managed();
             byte[] hashValue = sha256.ComputeHash(message);
